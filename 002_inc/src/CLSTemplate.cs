@@ -1089,7 +1089,10 @@ public class CLSTemplate
             /* 打开文件并转化为内容 */
             #region
 
-            path = TranslateUrl(path);
+            // A path that is already a file stays as it is: on Linux a physical path starts with
+            // "/" and would otherwise be mapped again as an application path.
+            if (!File.Exists(path))
+                path = TranslateUrl(path);
 
             if (File.Exists(path))
             {
@@ -1193,9 +1196,10 @@ public class CLSTemplate
     private void Execute_include(CmdInfo cmd, string baseDir)
     {
         if (cmd.Param.StartsWith("#")) cmd.Param = string.Concat(GetExpressionValue(cmd.Param));
-        // The path is lower-cased before the cache and recursion checks, so paths that differ only
-        // in case share one entry.
-        string include = Other.TranslateUrl(cmd.Param, baseDir).ToLower();
+        // The path is lower-cased for the cache and recursion checks, so paths that differ only
+        // in case share one entry; the file itself is read under its own case.
+        string path = Other.TranslateUrl(cmd.Param, baseDir);
+        string include = path.ToLower();
 
         string ext = string.Concat(Path.GetExtension(include)).ToLower();
 
@@ -1215,11 +1219,11 @@ public class CLSTemplate
             // A cached empty file and an uncached empty file both produce no output.
             if (!_incCache.TryGetValue(include, out inc))
             {
-                if (File.Exists(include))
+                if (File.Exists(path))
                 {
                     #region 获取include文件的内容
 
-                    inc = Other.ReadTextFile(include);
+                    inc = Other.ReadTextFile(path);
 
                     #endregion
 
@@ -1248,7 +1252,7 @@ public class CLSTemplate
                 _contexts_count += _contexts.Count;
 
                 _includes.Add(include);
-                Execute(inc, include);
+                Execute(inc, path);
                 _includes.Remove(include);
 
                 _contexts_count -= _contexts.Count;

@@ -356,7 +356,7 @@ namespace inc.BaseClass {
                 string tplpath = AFGetTemplatePath(TPLName);
                 // For example, path X.html becomes "{include X.html}".
                 string temp = "{include " + tplpath + "}";
-                inc.BaseClass.CLSTemplate.Transform(temp, TPL, writer);
+                CLSTemplate.Transform(temp, TPL, writer);
             }
             else
                 base.Render(writer);
