@@ -1,3 +1,5 @@
+using CustomButton = iiPipeServer.IIButton;
+
 namespace iiPipeServer {
     partial class CustomForm {
         protected System.Windows.Forms.Label m_LabelText;

@@ -104,11 +104,14 @@ namespace iiPipeServer
         {
             string type = "getfriend";
             CLSHashtable cht;
+            // A succeeded reply is kept until BeFriend changes the friends.
+            if (CacheCLS.TryGetValue(type, out cht)) return cht;
             Hashtable ht = new Hashtable();
             ht.Add("lkey", lkey);
             ht.Add("type", type);
             cht = hch.ExecRequest(ht, iface, false);
             SetUserInfo(cht);
+            if (cht["Succeed"].ValueBool) CacheCLS[type] = cht;
             return cht;
         }
 
@@ -296,6 +299,7 @@ namespace iiPipeServer
                     user.sex = temp["sex"].ValueBool;
                     user.age = temp["age"].ValueInt;
                     UserList.Add(key, user);
+                    if (!string.IsNullOrEmpty(user.photo)) DownLoadImgAsync(key, user.photo);
                 }
             }
         }
@@ -320,7 +324,8 @@ namespace iiPipeServer
             // UserState is the dytid boxed by DownLoadImgAsync, so it is cast back to int.
             int dytid = (int)e.UserState;
             UserInfo user = GetUser(dytid);
-            user.img = e.Result;
+            // Result throws when the download failed; the user then keeps no image.
+            if (e.Error == null) user.img = e.Result;
         }
     }
 }

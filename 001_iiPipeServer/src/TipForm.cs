@@ -7,7 +7,7 @@ namespace iiPipeServer {
     public partial class TipForm : Form {
         private Timer timer;
 
-        public BkImage _bkImage = new BkImage(Properties.Resources.tip_bg, new Rectangle(0, 0, Properties.Resources.tip_bg.Width, Properties.Resources.ImageBG.Height), 10, 10, 10, 10);
+        public BkImage _bkImage = new BkImage(Properties.Resources.tip_bg, new Rectangle(0, 0, Properties.Resources.tip_bg.Width, Properties.Resources.tip_bg.Height), 10, 10, 10, 10);
 
         public TipForm(IIPlus.IconType icontype, string msg) {
             this.InitializeComponent();
