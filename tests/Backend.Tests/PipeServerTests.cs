@@ -48,6 +48,7 @@ namespace Backend.Tests
                     return "{\"Succeed\":" + (q["lkey"] == "LK" ? "true" : "false") + ",\"Code\":0,\"Message\":\"\",\"list\":[{\"dytid\":7,\"uid\":70,\"nick\":\"Bo\",\"photo\":\""
                         + Site.Url + "/p.png\",\"desc\":\"d\",\"sex\":true,\"age\":20}]}";
                 case "sendmail":
+                case "befriend":
                     return "{\"Succeed\":true,\"Code\":0,\"Message\":\"sent\"}";
             }
             return "{\"Succeed\":false,\"Code\":1,\"Message\":\"unknown\"}";
@@ -108,12 +109,15 @@ namespace Backend.Tests
             Assert.False(validate.ContainsKey("lkey"));
             Assert.Equal("LK", IIPlus.Instance.lkey);
 
+            int asked = fx.Site.OfType("getfriend").Count;
             string[] answers = fx.Ask("{\"type\":\"getfriend\"}", "{\"type\":\"getfriend\"}", "{\"type\":\"getuser\",\"dytid\":7}");
             CLSHashtable friends = new CLSHashtable().initWithNSString(answers[0]);
             Assert.True(friends["Succeed"].ValueBool);
             Assert.Equal("Bo", friends["list"].ValueCLSArrayList[0]["nick"].ValueString);
             Assert.Equal(answers[0], answers[1]);
-            Assert.Single(fx.Site.OfType("getfriend"));
+            Assert.Equal(asked + 1, fx.Site.OfType("getfriend").Count);
+            fx.Ask("{\"type\":\"befriend\",\"dytid\":8}", "{\"type\":\"getfriend\"}");
+            Assert.Equal(asked + 2, fx.Site.OfType("getfriend").Count);
 
             CLSHashtable user = new CLSHashtable().initWithNSString(answers[2]);
             Assert.True(user["Succeed"].ValueBool);
@@ -183,16 +187,15 @@ namespace Backend.Tests
             Assert.True(fx.AskOne("{\"type\":\"showsendmail\",\"dytid\":7}")["Succeed"].ValueBool);
 
             Form form = null;
-            Assert.True(WaitFor(() => (form = FindForm("a7")) != null && form.IsHandleCreated && form.Visible));
-            Image avatar = null;
+            Assert.True(WaitFor(() => (form = FindForm("a7")) != null && form.IsHandleCreated));
+            // The avatar that arrived before the window opened is shown once the window has loaded.
+            Assert.True(WaitFor(() => (bool)form.Invoke(new Func<bool>(() => ((PictureBox)form.Controls.Find("pic_avatar", true)[0]).Image != null))));
             form.Invoke(new MethodInvoker(delegate
             {
-                avatar = ((PictureBox)form.Controls.Find("pic_avatar", true)[0]).Image;
                 form.Controls.Find("txt_content", true)[0].Text = "typed 文字";
                 ((Button)form.Controls.Find("btn_send", true)[0]).PerformClick();
             }));
 
-            Assert.NotNull(avatar);
             Assert.NotNull(fx.Site.OfType("sendmail").FindLast(x => x["content"] == "typed 文字" && x["dytid"] == "7"));
             Assert.True(WaitFor(() => FindForm("a7") == null));
             fx.Ask("{\"type\":\"dispose\"}");

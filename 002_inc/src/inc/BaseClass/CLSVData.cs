@@ -18,7 +18,6 @@ namespace inc.BaseClass {
 
         public object Value {
             get { return m_value; }
-            set { m_value = value is CLSVData ? ((CLSVData)value).m_value : value; }
         }
 
         /// <summary>
