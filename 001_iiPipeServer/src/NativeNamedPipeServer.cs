@@ -82,7 +82,7 @@ namespace iiPipeServer
             }
             catch (Exception e)
             {
-                return new CLSInterfaceReturn().initWithArgs(false, -1, e.Message).ToString();
+                return Failure(e.Message).ToNSString();
             }
         }
 
@@ -155,6 +155,11 @@ namespace iiPipeServer
             return reply ?? new CLSInterfaceReturn().initWithArgs(true, 0, "").CHT_RC;
         }
 
+        private static CLSHashtable Failure(string message)
+        {
+            return new CLSInterfaceReturn().initWithArgs(false, -1, message).CHT_RC;
+        }
+
         private void iiplus_Succeed(CLSHashtable cls)
         {
             reply = cls;
@@ -162,7 +167,7 @@ namespace iiPipeServer
 
         private void iiplus_Error(Exception e)
         {
-            reply = new CLSInterfaceReturn().initWithArgs(false, -1, e.Message).CHT_RC;
+            reply = Failure(e.Message);
         }
     }
 }

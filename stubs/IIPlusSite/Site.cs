@@ -75,6 +75,15 @@ namespace IIPlusSite
             return Users.Find(u => Id(u) == dytid);
         }
 
+        /// <summary>
+        /// The user's nick; "" for an unknown user.
+        /// </summary>
+        public string Nick(int dytid)
+        {
+            CLSHashtable user = User(dytid);
+            return user == null ? "" : user["nick"].ValueString;
+        }
+
         public CLSHashtable UserOfLkey(string lkey)
         {
             int dytid;

@@ -84,9 +84,7 @@ namespace inc.BaseClass {
                 if (m_forceparse) throw;
                 return this;
             }
-            foreach (JProperty p in obj.Properties())
-                m_data[p.Name] = new CLSVData(FromToken(p.Value));
-            return this;
+            return Load(obj);
         }
 
         public string ToNSString() {
@@ -119,13 +117,16 @@ namespace inc.BaseClass {
             }
         }
 
-        internal static object FromToken(JToken token) {
+        private CLSHashtable Load(JObject obj) {
+            foreach (JProperty p in obj.Properties())
+                m_data[p.Name] = new CLSVData(FromToken(p.Value));
+            return this;
+        }
+
+        private static object FromToken(JToken token) {
             switch (token.Type) {
                 case JTokenType.Object:
-                    CLSHashtable cht = new CLSHashtable();
-                    foreach (JProperty p in ((JObject)token).Properties())
-                        cht.m_data[p.Name] = new CLSVData(FromToken(p.Value));
-                    return cht;
+                    return new CLSHashtable().Load((JObject)token);
                 case JTokenType.Array:
                     CLSArrayList list = new CLSArrayList();
                     foreach (JToken t in (JArray)token)
@@ -158,8 +159,7 @@ namespace inc.BaseClass {
                 return arr;
             }
             if (value == null) return JValue.CreateNull();
-            if (value is string || value is bool || value is char || value is DateTime || value is IConvertible)
-                return new JValue(value);
+            if (value is IConvertible) return new JValue(value);
             return JToken.FromObject(value);
         }
     }

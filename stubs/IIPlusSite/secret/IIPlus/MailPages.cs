@@ -29,8 +29,7 @@ namespace IIPlusSite
             {
                 CLSHashtable mail = Store.Instance.Mails[i];
                 if (mail["to"].ValueInt != Store.Id(me)) continue;
-                CLSHashtable from = Store.Instance.User(mail["from"].ValueInt);
-                list.Add(new CLSHashtable().Set("id", mail["id"].ValueInt).Set("nick", from == null ? "" : from["nick"].ValueString)
+                list.Add(new CLSHashtable().Set("id", mail["id"].ValueInt).Set("nick", Store.Instance.Nick(mail["from"].ValueInt))
                     .Set("content", mail["content"].ValueString).Set("time", mail["time"].ValueString).Set("read", mail["read"].ValueBool));
             }
             TPL.Set("list", list).Set("count", list.Count);
@@ -59,8 +58,7 @@ namespace IIPlusSite
                 return;
             }
             if (mail["to"].ValueInt == Store.Id(me)) mail.Set("read", true);
-            CLSHashtable from = Store.Instance.User(mail["from"].ValueInt);
-            TPL.Set("nick", from == null ? "" : from["nick"].ValueString).Set("content", mail["content"].ValueString).Set("time", mail["time"].ValueString);
+            TPL.Set("nick", Store.Instance.Nick(mail["from"].ValueInt)).Set("content", mail["content"].ValueString).Set("time", mail["time"].ValueString);
         }
     }
 }
