@@ -455,9 +455,8 @@ namespace iiPipeServer
                 func();
             form.Dispose();
             form.Close();
-            // Application.Exit tells every message loop in the process to stop, not just this
-            // thread's.
-            Application.Exit();
+            // Ends only this thread's message loop; Dispose closes each window on its own thread.
+            Application.ExitThread();
         }
         #endregion
 

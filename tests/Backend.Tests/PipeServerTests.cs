@@ -7,6 +7,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using iiPipeServer;
 using inc.BaseClass;
@@ -199,6 +200,31 @@ namespace Backend.Tests
             Assert.NotNull(fx.Site.OfType("sendmail").FindLast(x => x["content"] == "typed 文字" && x["dytid"] == "7"));
             Assert.True(WaitFor(() => FindForm("a7") == null));
             fx.Ask("{\"type\":\"dispose\"}");
+        }
+
+        [Fact]
+        public void DisposeAfterTheMailListClosesEveryWindow()
+        {
+            fx.AskOne("{\"type\":\"validate\",\"dytid\":5,\"token\":\"good\"}");
+            Assert.True(fx.AskOne("{\"type\":\"showtip\",\"icontype\":0,\"msg\":\"x\"}")["Succeed"].ValueBool);
+            Assert.True(WaitFor(() => Drawn("tipform")));
+            Assert.True(fx.AskOne("{\"type\":\"showmail\"}")["Succeed"].ValueBool);
+            Assert.True(WaitFor(() => Drawn("showmail")));
+
+            Task<string[]> dispose = Task.Run(() => fx.Ask("{\"type\":\"dispose\"}"));
+            Assert.True(dispose.Wait(5000), "dispose was not answered");
+            Assert.True(WaitFor(() => Application.OpenForms.Count == 0));
+        }
+
+        /// <summary>
+        /// Draws the window on its own thread, so no two window threads draw at the same moment.
+        /// </summary>
+        private static bool Drawn(string name)
+        {
+            Form form = FindForm(name);
+            if (form == null || !form.IsHandleCreated) return false;
+            form.Invoke(new MethodInvoker(form.Update));
+            return true;
         }
 
         private static Form FindForm(string name)

@@ -48,6 +48,11 @@ namespace incbase.Ini {
             }
         }
 
+        /// <summary>
+        /// Kept so the watcher that raises OnConfigChange lives as long as this object.
+        /// </summary>
+        private FileSystemWatcher m_fsw;
+
         protected CLSHashtable m_cht_inilv2;
 
         protected string m_inifilelv2 {
@@ -78,6 +83,15 @@ namespace incbase.Ini {
             // Func_Init runs inside the base constructor, before the subclass constructor body.
             OnConfigChange += new inc.EventOnConfigChange(Sys_OnConfigChange);
             Func_Init();
+            // Watches PathConfig and its lv1\ and lv2\ folders; a changed *.config raises
+            // OnConfigChange with the file's own name. Mono's watcher needs '/' on Linux.
+            string watchpath = PathConfig.Replace('\\', Path.DirectorySeparatorChar);
+            if (Directory.Exists(watchpath)) {
+                m_fsw = new FileSystemWatcher(watchpath, "*.config");
+                m_fsw.IncludeSubdirectories = true;
+                m_fsw.Changed += delegate(object sender, FileSystemEventArgs e) { OnConfigChange(Path.GetFileName(e.Name)); };
+                m_fsw.EnableRaisingEvents = true;
+            }
         }
 
         #endregion
