@@ -89,9 +89,14 @@ namespace incbase.Ini {
             if (Directory.Exists(watchpath)) {
                 m_fsw = new FileSystemWatcher(watchpath, "*.config");
                 m_fsw.IncludeSubdirectories = true;
-                m_fsw.Changed += delegate(object sender, FileSystemEventArgs e) { OnConfigChange(Path.GetFileName(e.Name)); };
+                m_fsw.Changed += new FileSystemEventHandler(fsw_Changed);
                 m_fsw.EnableRaisingEvents = true;
             }
+        }
+
+        private void fsw_Changed(object sender, FileSystemEventArgs e) {
+            // e.Name is relative to PathConfig, for example "lv1/ini_lv1_abc.config".
+            OnConfigChange(Path.GetFileName(e.Name));
         }
 
         #endregion
