@@ -198,8 +198,11 @@ public class CLSTemplate
         exp = InjectionVariables(exp, true);
         object ret = null;
 
-        // The cache is read without the lock; only adds and removals take it.
-        if (!_ve_cache.TryGetValue(exp, out ret))
+        // The cache is read under the lock too, as adds, removals and the work queue's reorders
+        // change it from other threads.
+        bool cached;
+        lock (_ve_cache_lock) cached = _ve_cache.TryGetValue(exp, out ret);
+        if (!cached)
         {
             #region 缓存里面没有的情况,先执行,再缓存
             try
@@ -210,30 +213,27 @@ public class CLSTemplate
             }
             catch { }
             
-            if (!_ve_cache.ContainsKey(exp))
+            lock (_ve_cache_lock)
             {
-                lock (_ve_cache_lock)
+                if (!_ve_cache.ContainsKey(exp))
                 {
-                    if (!_ve_cache.ContainsKey(exp))
-                    {
-                        _ve_cache.Add(exp, ret);
-                        _ve_cache_keys.Add(exp);
-                        _ve_cache_keys_index.Add(exp, _ve_cache_keys.Count - 1);
+                    _ve_cache.Add(exp, ret);
+                    _ve_cache_keys.Add(exp);
+                    _ve_cache_keys_index.Add(exp, _ve_cache_keys.Count - 1);
 
-                        // Past 102400 keys, each new entry queues one eviction of the oldest key,
-                        // so the cache stays near that size rather than being cleared.
-                        if (_ve_cache_keys.Count > 102400)
+                    // Past 102400 keys, each new entry queues one eviction of the oldest key,
+                    // so the cache stays near that size rather than being cleared.
+                    if (_ve_cache_keys.Count > 102400)
+                    {
+                        _ve_cache_wq.Enqueue(delegate
                         {
-                            _ve_cache_wq.Enqueue(delegate
+                            lock (_ve_cache_lock)
                             {
-                                lock (_ve_cache_lock)
-                                {
-                                    _ve_cache.Remove(_ve_cache_keys[0]);
-                                    _ve_cache_keys_index.Remove(_ve_cache_keys[0]);
-                                    _ve_cache_keys.RemoveAt(0);
-                                }
-                            });
-                        }
+                                _ve_cache.Remove(_ve_cache_keys[0]);
+                                _ve_cache_keys_index.Remove(_ve_cache_keys[0]);
+                                _ve_cache_keys.RemoveAt(0);
+                            }
+                        });
                     }
                 }
             }
@@ -243,7 +243,7 @@ public class CLSTemplate
         {
             #region 已经缓存了的情况下,进行后台的异步处理内容
             int _index = 0;
-            _ve_cache_keys_index.TryGetValue(exp, out _index);
+            lock (_ve_cache_lock) _ve_cache_keys_index.TryGetValue(exp, out _index);
             // Only keys within the first 100 positions are moved to the back, treating them as
             // next in line for eviction. A key that is not indexed reads as 0 and is also moved.
             if (_index < 100)
@@ -305,7 +305,9 @@ public class CLSTemplate
                         // "parent" segments stay in the path and are looked up as keys.
                         if (con_len > 0)
                         {
-                            curContent.Add(_contexts[con_len - 1]);
+                            // Each further step is tried before the nearer ones, so
+                            // "parent.parent" reads the grandparent first.
+                            curContent.Insert(0, _contexts[con_len - 1]);
                             paths.RemoveAt(i);
                         }
                         else
@@ -317,8 +319,8 @@ public class CLSTemplate
             }
             #endregion
 
-            // Resolution order: the loop levels chosen by "parent" steps, then the current loop
-            // item, then the root data. The first candidate that resolves the whole path wins.
+            // Resolution order: the loop levels chosen by "parent" steps, farthest first, then the
+            // current loop item, then the root data. The first candidate that resolves the whole path wins.
             curContent.Add(_contexts[_contexts.Count - 1].DataItem);
         }
 
@@ -383,6 +385,12 @@ public class CLSTemplate
                 }
                 else
                 {
+                    // A step below a null value finds nothing, so the next candidate root is tried.
+                    if (obj == null)
+                    {
+                        suc = false;
+                        break;
+                    }
                     // Objects may expose a CLSGetValue(string) method to supply their own member
                     // lookup. An empty or null result is treated as not found, so the next
                     // candidate root is tried.
@@ -547,16 +555,16 @@ public class CLSTemplate
 
             // An unclosed start marker swallows the rest of the template as cdata.
             int next = template.IndexOf(endStr, current, StringComparison.CurrentCultureIgnoreCase);
+            int end = next;
             if (next == -1)
-                next = template.Length;
+                end = next = template.Length;
             else
                 next += endStr.Length;
 
             last = next;
 
-            // When the end marker is missing, this length comes up endStr.Length short, so the
-            // final characters of the cdata are dropped.
-            length = last - current - startStr.Length - endStr.Length;
+            // The body runs from the start marker to the end marker, or to the template's end.
+            length = end - current - startStr.Length;
 
             if (length > 0)
             {
@@ -719,10 +727,11 @@ public class CLSTemplate
 
                                 if (ie != null)
                                 {
-                                    // Reset is required here because the enumerator is re-created
-                                    // each time. Enumerators that do not support Reset throw at
-                                    // this point.
-                                    ie.Reset();
+                                    // A fresh enumerator is already at its start, so one that
+                                    // does not support Reset, such as a generated sequence's,
+                                    // goes on without it.
+                                    try { ie.Reset(); }
+                                    catch (NotSupportedException) { }
                                     if (ie.MoveNext())
                                     {
                                         ci3.DataItem = ie.Current;
@@ -752,7 +761,7 @@ public class CLSTemplate
                         if (ctxs.Count == 0)
                         {
                             Write(ci.Source);
-                            Write("\r\b执行报错：出现不成对的 for...end-for！");
+                            Write("\r\n执行报错：出现不成对的 for...end-for！");
                             return;
                         }
 
@@ -779,10 +788,11 @@ public class CLSTemplate
                         }
                         else
                         {
-                            // 0 and -1 are the markers Execute_for sets for "in" loops. A null
-                            // enumerator with these values means the collection was missing or
-                            // empty, and that earlier suppression is undone here.
-                            if (ci4.ForStart == 0 && ci4.ForEnd == -1)
+                            // A loop that never started undoes its earlier suppression here: an
+                            // "in" loop over a missing or empty collection (Execute_for's markers
+                            // 0 and -1) or a range whose start is past its end. A loop pushed
+                            // while output was already off keeps 0 and 0 and undoes nothing.
+                            if (ci4.ItemIndex == 0 && ci4.ForStart > ci4.ForEnd)
                             {
                                 _stopWrites--;
 
@@ -803,9 +813,7 @@ public class CLSTemplate
                                 }
                                 else
                                 {
-                                    // A range that ran out leaves no suppression open. A range
-                                    // that never started, where start > end, leaves its
-                                    // suppression in place after the loop.
+                                    // A range that ran out leaves no suppression open.
                                     for_index.RemoveAt(j - _contexts_count - 1);
                                     ctxs.RemoveAt(j - 1);
                                 }
@@ -827,7 +835,7 @@ public class CLSTemplate
                         if (ifs.Count == 0)
                         {
                             Write(ci.Source);
-                            Write("\r\b执行报错：出现不成组的 if...else...end-if！");
+                            Write("\r\n执行报错：出现不成组的 if...else...end-if！");
                             return;
                         }
                         int i2 = ifs.Count;
@@ -847,7 +855,7 @@ public class CLSTemplate
                         if (ifs.Count == 0)
                         {
                             Write(ci.Source);
-                            Write("\r\b执行报错：出现不成组的 if...else...end-if！");
+                            Write("\r\n执行报错：出现不成组的 if...else...end-if！");
                             return;
                         }
                         i2 = ifs.Count;
@@ -1011,12 +1019,6 @@ public class CLSTemplate
     /// </summary>
     public class Other
     {
-        /// <summary>
-        /// Serialises the process-wide current-directory switch made during path resolution outside
-        /// a web request. Other threads can still observe the changed directory meanwhile.
-        /// </summary>
-        private static object _ecd_lock = new object();
-
         public static string GetConstString(object obj)
         {
             // Escapes backslash first, so the backslashes added for quotes and newlines are not
@@ -1048,16 +1050,7 @@ public class CLSTemplate
                 if (HttpContext.Current != null)
                     url = Path.GetFullPath(baseDir + @"\" + url);
                 else
-                {
-                    string cd;
-                    lock (_ecd_lock)
-                    {
-                        cd = Environment.CurrentDirectory;
-                        Environment.CurrentDirectory = baseDir;
-                        url = Path.GetFullPath(url);
-                        Environment.CurrentDirectory = cd;
-                    }
-                }
+                    url = Path.GetFullPath(Path.Combine(baseDir, url));
             }
             else
             {
@@ -1152,9 +1145,10 @@ public class CLSTemplate
         else
         {
             Write(_cdatas[id]);
-            // Each cdata body is written once. A repeated placeholder, as inside a loop, finds no
-            // entry the second time and prints its placeholder text instead.
-            _cdatas.Remove(id);
+            // A body inside a loop is written again on each pass, so it is kept while a loop is
+            // open; elsewhere it is written once and dropped.
+            if (_contexts.Count == 0)
+                _cdatas.Remove(id);
         }
     }
     #endregion
@@ -1169,14 +1163,12 @@ public class CLSTemplate
     {
         // Keys are lower-cased to match the lower-cased paths that the include step stores.
         path = string.Concat(path).ToLower();
-        if (_incCache.ContainsKey(path))
-        {/* 清除之前可能添加的缓存 */
-            lock (_incCache_lock)
+        /* 清除之前可能添加的缓存 */
+        lock (_incCache_lock)
+        {
+            if (_incCache.ContainsKey(path))
             {
-                if (_incCache.ContainsKey(path))
-                {
-                    _incCache.Remove(path);
-                }
+                _incCache.Remove(path);
             }
         }
     }
@@ -1195,10 +1187,12 @@ public class CLSTemplate
     /// </summary>
     private void Execute_include(CmdInfo cmd, string baseDir)
     {
-        if (cmd.Param.StartsWith("#")) cmd.Param = string.Concat(GetExpressionValue(cmd.Param));
+        // A path from a variable is read anew on each pass, as in a loop; the command keeps it.
+        string param = cmd.Param;
+        if (param.StartsWith("#")) param = string.Concat(GetExpressionValue(param));
         // The path is lower-cased for the cache and recursion checks, so paths that differ only
         // in case share one entry; the file itself is read under its own case.
-        string path = Other.TranslateUrl(cmd.Param, baseDir);
+        string path = Other.TranslateUrl(param, baseDir);
         string include = path.ToLower();
 
         string ext = string.Concat(Path.GetExtension(include)).ToLower();
@@ -1216,8 +1210,11 @@ public class CLSTemplate
 
             string inc = null;
 
-            // A cached empty file and an uncached empty file both produce no output.
-            if (!_incCache.TryGetValue(include, out inc))
+            // A cached empty file and an uncached empty file both produce no output. The cache is
+            // read under its lock, as other renders add to it.
+            bool cached;
+            lock (_incCache_lock) cached = _incCache.TryGetValue(include, out inc);
+            if (!cached)
             {
                 if (File.Exists(path))
                 {
@@ -1247,15 +1244,16 @@ public class CLSTemplate
 
             if (!string.IsNullOrEmpty(inc))
             {
-                // Adds the context count at entry so that the nested Execute indexes its own loops
-                // from zero. The same amount is subtracted after it returns.
-                _contexts_count += _contexts.Count;
+                // Sets the context count at entry so that the nested Execute indexes its own loops
+                // from zero. The enclosing template's count comes back after it returns.
+                int contexts_count = _contexts_count;
+                _contexts_count = _contexts.Count;
 
                 _includes.Add(include);
                 Execute(inc, path);
                 _includes.Remove(include);
 
-                _contexts_count -= _contexts.Count;
+                _contexts_count = contexts_count;
             }
         }
         else

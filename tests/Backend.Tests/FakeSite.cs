@@ -9,15 +9,16 @@ using System.Threading;
 namespace Backend.Tests
 {
     /// <summary>
-    /// A small HTTP listener on a free loopback port, in place of the site: it keeps the query of
-    /// each request and answers with what reply gives for its path and query (a string is sent as
-    /// UTF-8, a byte array as it is).
+    /// A small HTTP listener on a free loopback port, in place of the site: it keeps the query and
+    /// method of each request and answers with what reply gives for its path and query (a string is
+    /// sent as UTF-8, a byte array as it is, a status and string pair with that status).
     /// </summary>
     public sealed class FakeSite : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly Func<string, NameValueCollection, object> reply;
         public readonly List<NameValueCollection> Queries = new List<NameValueCollection>();
+        public readonly List<string> Methods = new List<string>();
         public readonly string Url;
 
         public FakeSite(Func<string, NameValueCollection, object> reply)
@@ -53,8 +54,17 @@ namespace Backend.Tests
                 HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); } catch (Exception) { return; }
                 NameValueCollection query = ctx.Request.QueryString;
-                lock (Queries) Queries.Add(query);
+                lock (Queries)
+                {
+                    Queries.Add(query);
+                    Methods.Add(ctx.Request.HttpMethod);
+                }
                 object answer = reply(ctx.Request.Url.AbsolutePath, query);
+                if (answer is KeyValuePair<int, string>)
+                {
+                    ctx.Response.StatusCode = ((KeyValuePair<int, string>)answer).Key;
+                    answer = ((KeyValuePair<int, string>)answer).Value;
+                }
                 byte[] body = answer as byte[] ?? Encoding.UTF8.GetBytes(answer.ToString());
                 ctx.Response.OutputStream.Write(body, 0, body.Length);
                 ctx.Response.Close();

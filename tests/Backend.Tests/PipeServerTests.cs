@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -51,6 +52,8 @@ namespace Backend.Tests
                 case "sendmail":
                 case "befriend":
                     return "{\"Succeed\":true,\"Code\":0,\"Message\":\"sent\"}";
+                case "getfate":
+                    return new KeyValuePair<int, string>(500, "{\"Succeed\":false,\"Code\":3,\"Message\":\"busy\"}");
             }
             return "{\"Succeed\":false,\"Code\":1,\"Message\":\"unknown\"}";
         }
@@ -167,6 +170,31 @@ namespace Backend.Tests
             Assert.False(broken["Succeed"].ValueBool);
             Assert.Equal(-1, broken["Code"].ValueInt);
             Assert.NotEqual("", broken["Message"].ValueString);
+        }
+
+        [Fact]
+        public void ErrorStatusReplyIsAnswered()
+        {
+            fx.AskOne("{\"type\":\"validate\",\"dytid\":5,\"token\":\"good\"}");
+            CLSHashtable fate = fx.AskOne("{\"type\":\"getfate\"}");
+
+            Assert.False(fate["Succeed"].ValueBool);
+            Assert.Equal(3, fate["Code"].ValueInt);
+            Assert.Equal("busy", fate["Message"].ValueString);
+        }
+
+        [Fact]
+        public void ExecGetAfterExecPostSendsAGet()
+        {
+            CLSIfaceURS urs = new CLSIfaceURS().initWithConfig(fx.Site.Url + "/secret/ForIIPlus.aspx", "g", "p");
+            urs.Exec("type", "befriend");
+            urs.Func_CheckPass("1.2.3.4", true, "acct", "pw");
+
+            lock (fx.Site.Queries)
+            {
+                Assert.Equal("checkpass", fx.Site.Queries[fx.Site.Queries.Count - 1]["act"]);
+                Assert.Equal("GET", fx.Site.Methods[fx.Site.Methods.Count - 1]);
+            }
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using inc;
 using inc.BaseClass;
+using inc.HelpClass;
 using incbase;
 using Xunit;
 
@@ -26,6 +27,8 @@ namespace Backend.Tests
                 dbconn = new SqlConnection();
                 OnException += delegate (Exception es, object sender, object args) { };
             }
+
+            public int OpenTransactions { get { return trannum; } }
         }
 
         private static OperatorClass Operator()
@@ -126,6 +129,64 @@ namespace Backend.Tests
 
             Hashtable ht2 = new Hashtable { { "id", 2 }, { "name", "" }, { "price", 1m } };
             Assert.Equal("<root type=\"user\"><id>2</id></root>", Xml(new UserRow(Operator(), ht2, new[] { true, true, true, false })));
+        }
+
+        private class KeylessRow : SqlClassBaseWeb
+        {
+            public KeylessRow(OperatorClass op)
+            {
+                initbase(new[] { "name" }, "notes", -1, "note");
+                init(op);
+            }
+        }
+
+        [Fact]
+        public void RowsKeepTheirOperatorAndNullFieldsAndNeedAKey()
+        {
+            OfflineOperator op = new OfflineOperator();
+            UserRow adopted = new UserRow(op, new Hashtable { { "id", 1 }, { "name", null } }, null);
+            adopted["name"] = "B";
+            Assert.Equal("B", adopted["name"]);
+
+            UserRow empty = new UserRow(op, new Hashtable(), null);
+            // The offline update fails before it sets an outcome, so one is set here.
+            op.RetFor(false);
+            empty.SQL_ExecUpdate(true, new AFSQLUpdate(op, "users").AddWhere("id", 5), "name", "x");
+            Assert.Equal("UPDATE users SET name=@p WHERE id = @p", Plain(op.DbCmd.CommandText));
+
+            Assert.Throws<Exception>(() => new AFSQLUpdate(op, "notes").AddWherePrimary(new KeylessRow(op)));
+        }
+
+        [Fact]
+        public void PagingOrdersRowsAndParametersGetTheirTypes()
+        {
+            OfflineOperator op = new OfflineOperator();
+            FuncClassBase.SQL_GetPage(op, 2, 10, "users");
+            Assert.Contains("ROW_NUMBER() OVER (ORDER BY (SELECT NULL))", op.DbCmd.CommandText);
+
+            FuncClassBase.SQL_MakeWhere3(op, new object[] { "a", "=", 1.5, "b", "=", 2.5f, "c", "=", (short)3, "d", "=", Guid.NewGuid() });
+            SqlParameterCollection ps = op.DbCmd.Parameters;
+            Assert.Equal(new[] { System.Data.SqlDbType.Float, System.Data.SqlDbType.Real, System.Data.SqlDbType.SmallInt, System.Data.SqlDbType.UniqueIdentifier },
+                new[] { ps[0].SqlDbType, ps[1].SqlDbType, ps[2].SqlDbType, ps[3].SqlDbType });
+        }
+
+        [Fact]
+        public void FailedInsertLeavesTheTransactionCountAlone()
+        {
+            OfflineOperator op = new OfflineOperator();
+            FuncClassBase.SQL_MakeInsertM2(op.DbCmd, "users", new object[] { "name", "A" });
+            Assert.Throws<LibException>(() => op.SQL_InsertForCreate());
+            Assert.Equal(0, op.OpenTransactions);
+        }
+
+        [Fact]
+        public void ConnectionStringKeepsSpecialCharactersInValues()
+        {
+            SqlConnectionStringBuilder cs = new SqlConnectionStringBuilder(
+                new incbase.ConfigBase.DatabaseBase("h", "u", "p;w=\"x'", "d;b").ConnectionString);
+            Assert.Equal("p;w=\"x'", cs.Password);
+            Assert.Equal("d;b", cs.InitialCatalog);
+            Assert.Equal("u", cs.UserID);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using System.Text;
 
 namespace incbase {
@@ -44,12 +45,13 @@ namespace incbase {
             public string ConnectionString {
                 get {
                     // Built on the first read and cached. Later changes to the protected fields
-                    // have no effect on the string.
+                    // have no effect on the string. The builder quotes each value, so a ";", "="
+                    // or quote in one stays part of it.
                     if (connectionstring == null || connectionstring == "") {
                         if (NTLM)
-                            connectionstring = string.Format("Data Source=\"{0}\";" + "Initial Catalog=\"{1}\";" + "Integrated Security=True", this.Server, this.DBName);
+                            connectionstring = new SqlConnectionStringBuilder { DataSource = this.Server, InitialCatalog = this.DBName, IntegratedSecurity = true }.ConnectionString;
                         else
-                            connectionstring = string.Format("user id=\"{0}\"; password={1};data source=\"{2}\";" + "persist security info=True;initial catalog={3};" + "packet size=4096;", this.User, this.Pass, this.Server, this.DBName);
+                            connectionstring = new SqlConnectionStringBuilder { UserID = this.User, Password = this.Pass, DataSource = this.Server, PersistSecurityInfo = true, InitialCatalog = this.DBName, PacketSize = 4096 }.ConnectionString;
                     }
                     return connectionstring;
                 }

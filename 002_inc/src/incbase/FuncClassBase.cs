@@ -264,7 +264,7 @@ namespace incbase
 
 		private static void Log(string logmsg)
 		{
-			ListLog.Add(string.Format("{0} {1}", DateTime.Now, logmsg));
+			lock (ListLog) ListLog.Add(string.Format("{0} {1}", DateTime.Now, logmsg));
 		}
 		private static void Log(string strformat, params object[] args)
 		{
@@ -337,10 +337,10 @@ namespace incbase
 		public static List<Hashtable> SQL_GetResults(OperatorClassBase OperatorBase)
 		{
 			List<Hashtable> retlist = new List<Hashtable>();
+			SqlDataReader reader = null;
 			try
 			{
 				OperatorBase.SQC_Select++;
-				SqlDataReader reader = null;
 				reader = OperatorBase.DbCmd.ExecuteReader();
 				if (reader.Read())
 				{
@@ -366,6 +366,7 @@ namespace incbase
 			}
 			catch (Exception e)
 			{
+				if (reader != null) reader.Close();
 				OperatorBase.ThrowException(e, null);
 			}
 			return retlist;
@@ -543,6 +544,9 @@ namespace incbase
 			string where = FuncClassBase.SQL_MakeWhere3(OperatorBase, objs);
 			if (selectfields == "")
 				selectfields = "*";
+			// ROW_NUMBER needs an ordering; without one the rows keep the order the table gives.
+			if (orderby == "")
+				orderby = "ORDER BY (SELECT NULL)";
 			if (where != "")
 				where = " WHERE " + where;
 			string sqlstr = string.Format("SELECT top {1} {3} FROM (SELECT *,ROW_NUMBER() OVER ({2}) AS RowNo FROM {0} {4}) AS A WHERE RowNo >={5} and RowNo<={6}; ",
@@ -942,7 +946,7 @@ namespace incbase
 			string hexString = "";
 			foreach (byte b in bytes)
 			{
-				hexString += b.ToString("x").ToUpper();
+				hexString += b.ToString("x2").ToUpper();
 			}
 			return hexString;
 		}
@@ -1003,7 +1007,8 @@ namespace incbase
 		public static void Page_TableClone(System.Web.UI.WebControls.Table from, System.Web.UI.WebControls.Table to)
 		{
 			to.Rows.Clear();
-			foreach (System.Web.UI.WebControls.TableRow row in from.Rows)
+			// A copy of the rows, as adding a row to "to" takes it out of "from".
+			foreach (System.Web.UI.WebControls.TableRow row in new ArrayList(from.Rows))
 			{
 				to.Rows.Add(row);
 			}
@@ -1124,6 +1129,10 @@ namespace incbase
 			if (value is StringBuilder) return SqlDbType.Text;
 			if (value is byte[]) return SqlDbType.Binary;
 			if (value is bool) return SqlDbType.Bit;
+			if (value is double) return SqlDbType.Float;
+			if (value is float) return SqlDbType.Real;
+			if (value is short) return SqlDbType.SmallInt;
+			if (value is Guid) return SqlDbType.UniqueIdentifier;
 			return SqlDbType.Binary;
 		}
 		#endregion
@@ -1321,8 +1330,8 @@ namespace incbase
 			bool[] bs = new bool[32];
 			for (int i = 0; i < 32; i++)
 			{
-				bs[i] = ((int32 % 2) == 1);
-				int32 /= 2;
+				bs[i] = ((int32 & 1) == 1);
+				int32 >>= 1;
 			}
 			return bs;
 		}
@@ -1331,8 +1340,8 @@ namespace incbase
 			bool[] bs = new bool[64];
 			for (int i = 0; i < 64; i++)
 			{
-				bs[i] = ((int64 % 2) == 1);
-				int64 /= 2;
+				bs[i] = ((int64 & 1) == 1);
+				int64 >>= 1;
 			}
 			return bs;
 		}

@@ -113,7 +113,7 @@ namespace incbase
                 DbCmd.Parameters.Clear();
                 if (r <= 0)
                 {
-                    Tran_Rollback();
+                    // The catch below rolls back, once.
                     RetMsg = new inc.BaseClass.ReturnMessage(false, "Query Failed", r);
                     throw new LibException("Insert Failed", "SQL_InsertAndGetId");
                 }
@@ -139,9 +139,10 @@ namespace incbase
             }
             catch (Exception es) { ThrowException(es, null); }
             DbCmd.Parameters.Clear();
+            // No transaction is begun here, so none is rolled back: the caller that began one
+            // rolls it back on the exception.
             if(afr <= 0) 
             { 
-                Tran_Rollback(); 
                 RetMsg = new inc.BaseClass.ReturnMessage(false, "Query Failed", afr); 
                 throw new LibException("Insert Failed", "SQL_InsertForCreate"); 
             }

@@ -30,11 +30,10 @@ namespace inc.BaseClass {
             // shape as (Url,"k","v").
             list.Add(this.Url);
             list.AddRange(args);
-            // URL_MakeQueryString builds the URL but does not change m_method. A GET is only sent
-            // if the method is still GET, for example after MGet or on an instance with no prior
-            // POST.
+            // URL_MakeQueryString builds the URL but does not change m_method, so MGet sets it:
+            // an earlier POST on this instance does not turn this request into one.
             string url = this.URL_MakeQueryString(list.ToArray());
-            this.initWithContentsOfURL(url);
+            this.MGet.initWithContentsOfURL(url);
             return this;
         }
 

@@ -116,29 +116,30 @@ namespace inc.BaseClass {
             this.UrlLast = url;
             System.Net.WebClient client = new System.Net.WebClient();
             byte[] ret = new byte[0];
-            if (this.m_method == "GET")
-                ret = client.DownloadData(url);
-            else if (this.m_method == "POST")
-                ret = client.UploadValues(url, this.m_data_uploadvalues);
-
-            // Only decoding and parsing sit inside the try. A failed DownloadData or UploadValues
-            // above throws out of this method, so the WebException handler here does not catch
-            // request errors.
+            // An error status's reply is read in the WebException handler. A request that gets no
+            // reply at all throws out of this method.
             try {
+                if (this.m_method == "GET")
+                    ret = client.DownloadData(url);
+                else if (this.m_method == "POST")
+                    ret = client.UploadValues(url, this.m_data_uploadvalues);
+
                 string xml = this.m_defcode.GetString(ret);
                 this.UrlLastRetStr = xml;
                 this.m_cht_rc = new CLSHashtable().ForceParse.initWithNSString(xml);
-            } catch (System.Net.WebException webEx) {
+            } catch (System.Net.WebException webEx) when (webEx.Response != null) {
                 System.IO.Stream stream = webEx.Response.GetResponseStream();
                 System.Text.Encoding encoding = System.Text.Encoding.GetEncoding("utf-8");
                 System.IO.StreamReader reader = new System.IO.StreamReader(stream, encoding);
                 String result = reader.ReadToEnd();
                 reader.Close();
                 this.UrlLastRetStr = result;
+                // The error reply is the result; one that is not a table gives an empty one.
+                this.m_cht_rc = new CLSHashtable().initWithNSString(result);
             }
 
-            // If parsing threw, m_cht_rc still holds the previous table. The reply flags below
-            // then come from that earlier state, not from this request.
+            // A reply that is not a table throws from the parse above, so the flags below always
+            // come from this request.
             this.RetSucceed = m_cht_rc["RetSucceed"].ValueBool;
             this.Succeed = m_cht_rc["Succeed"].ValueBool;
             // A reply without Code keeps the current value, which is -1000 on a fresh instance, so
@@ -175,12 +176,12 @@ namespace inc.BaseClass {
         public string URL_MakeQueryString(string[] objs) {
             // The layout must be base URL followed by name/value pairs, so the count must be odd
             // and at least 3. For example, {"a.aspx","k","1","m","2"} gives "a.aspx?k=1&m=2".
-            // Values are not URL-encoded.
+            // Values are URL-encoded.
             if (objs.Length < 3 || objs.Length % 2 != 1)
                 throw new Exception("参数错误," + objs.Length + ".incbase.FuncClass.URL_MakeQueryString");
             string url = objs[0].ToString() + "?";
             for (int i = 1; i < objs.Length; i += 2) {
-                url += (i == 1 ? "" : "&") + objs[i].ToString() + "=" + objs[i + 1].ToString();
+                url += (i == 1 ? "" : "&") + objs[i].ToString() + "=" + System.Web.HttpUtility.UrlEncode(objs[i + 1].ToString());
             }
             return url;
         }

@@ -13,7 +13,8 @@ namespace inc.BaseClass {
 
         /// <summary>
         /// The values go as a URL-encoded query string (ispost false) or as a posted form (true);
-        /// the reply comes back as its table. Request errors reach the caller.
+        /// the reply comes back as its table, an error status's reply too. A request that gets no
+        /// reply, or a reply that is not a table, throws to the caller.
         /// </summary>
         public CLSHashtable ExecRequest(Hashtable values, string url, bool ispost) {
             CLSInterfaceReturn cir = new CLSInterfaceReturn();

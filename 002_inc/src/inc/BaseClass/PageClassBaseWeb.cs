@@ -235,7 +235,8 @@ namespace inc.BaseClass {
         /// 设置模板名称
         /// </summary>
         public void AFSetTPLName(string TPLName) {
-            TIs模板页 = (TPLName.Length > 0);
+            // An empty name leaves the page a normal one; the mode setters ignore their value.
+            PageMode = TPLName.Length > 0 ? PAGETYPE_TEMPLATE : PAGETYPE_NORMAL;
             this.TPLName = TPLName;
         }
 

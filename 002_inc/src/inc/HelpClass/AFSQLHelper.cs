@@ -46,10 +46,8 @@ namespace inc.HelpClass {
 
 
         public AFSQLHelper() { }
-        /// <summary>
-        /// This constructor stores only the table. Operator stays null unless a subclass sets it.
-        /// </summary>
         public AFSQLHelper(OperatorClass Operator , string table) {
+            this.Operator = Operator;
             this.table = table;
         }
 
@@ -150,7 +148,7 @@ namespace inc.HelpClass {
         }
         private AFSQLHelper AddWherePrimary(SqlClassBaseWeb sqlclass, List<object> objs) {
             //获取主键
-            if (objs.Count < 0 || objs.Count % 3 != 0)
+            if (objs.Count == 0 || objs.Count % 3 != 0)
                 throw new Exception("AFSQLHelper.AddWherePrimary error,primary is no exist");
             // Primary data comes in triples of name, operator and value, which is why the count
             // must be a multiple of 3.

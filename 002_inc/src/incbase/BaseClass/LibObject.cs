@@ -123,7 +123,7 @@ namespace incbase.BaseClass
 
 					for(int i=0;i<names.Length;i++)
 					{
-						if(SqlClass[names[i]] != value)
+						if(SqlClass[names[i]] != values[i])
 						{
 							param.Add(names[i]);
 							param.Add(values[i]);

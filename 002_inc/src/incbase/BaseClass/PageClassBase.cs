@@ -33,7 +33,8 @@ namespace incbase.BaseClass {
         }
 
         protected bool debug = true;
-        protected string baseurl = "http://localhost/AI/";
+        // Rooted at the site that serves the page, whatever its host.
+        protected string baseurl = "/AI/";
         protected string errorurl = "func/errormsg.aspx";
         protected string msgurl = "func/msg.aspx";
 
@@ -62,6 +63,7 @@ namespace incbase.BaseClass {
         public override void Dispose() {
             if (OperatorBase != null)
                 OperatorBase.Dispose();
+            base.Dispose();
         }
 
         /// <summary>
@@ -75,7 +77,7 @@ namespace incbase.BaseClass {
             Session["message"] = message;
             // The message travels in Session rather than the URL. The from parameter is added only
             // when it is not empty.
-            Response.Redirect(ErrorUrl + "?code=" + code + (from == "" ? "" : "&from=" + from));
+            Response.Redirect(ErrorUrl + "?code=" + code + (from == "" ? "" : "&from=" + HttpUtility.UrlEncode(from)));
         }
 
         /// <summary>
@@ -85,7 +87,7 @@ namespace incbase.BaseClass {
             if (OperatorBase != null)
                 OperatorBase.Dispose();
             Session["message"] = message;
-            Response.Redirect(MsgUrl + "?code=" + code + (from == "" ? "" : "&from=" + from));
+            Response.Redirect(MsgUrl + "?code=" + code + (from == "" ? "" : "&from=" + HttpUtility.UrlEncode(from)));
         }
 
         public void ErrorRedirect(string code) {

@@ -45,9 +45,9 @@ namespace incbase.BaseClass
         }
         public SCDataBase Value
         {
-            // Built once on first access from the table held at that moment. If ht_this is
-            // replaced later, for example by a refill, Value keeps wrapping the earlier table.
-            get { if (m_value == null) m_value = new SCDataBase(ht_this, propertys, propertysview); return m_value; }
+            // Built on each access from the table held at that moment, so a refill or a new Data
+            // shows.
+            get { m_value = new SCDataBase(ht_this, propertys, propertysview); return m_value; }
         }
         private SCDataBase m_value = null;
         #endregion
@@ -91,9 +91,9 @@ namespace incbase.BaseClass
             if (objs.Length == 2 && objs[0] is OperatorClassBase && (objs[1] is Hashtable))
             {
                 Hashtable hashtable = (Hashtable)objs[1];
-                // An empty table returns early and leaves both OperatorBase and Fill unchanged.
-                if (hashtable.Count == 0) return;
                 OperatorBase = (OperatorClassBase)objs[0];
+                // An empty table returns early and leaves Fill unchanged.
+                if (hashtable.Count == 0) return;
                 // The caller's Hashtable is adopted by reference, not copied.
                 ht_this = (Hashtable)objs[1];
                 Fill = true;
@@ -524,9 +524,9 @@ namespace incbase.BaseClass
                     ht_this.Remove(tostr);
                 else
                 {
-                    // A key that exists with a null value does not count as present, so Add is
-                    // used for it.
-                    if (ht_this[tostr] == null)
+                    // Add only for a key the row does not hold; one held with a null value, as in
+                    // an adopted table, is overwritten.
+                    if (!ht_this.ContainsKey(tostr))
                         ht_this.Add(tostr, value);
                     else
                         ht_this[tostr] = value;
