@@ -250,11 +250,12 @@ namespace iiPipeServer {
         protected override void OnPaintBackground(PaintEventArgs e) {
             if (needpaint) {
                 GraphicsPath path = new GraphicsPath();
-                this._bkImage.Draw(e.Graphics, this.Bounds, ref path);
+                this._bkImage.Draw(e.Graphics, this.ClientRectangle, ref path);
                 this.Region = new Region(path);
+                path.Dispose();
                 this.needpaint = false;
             } else {
-                this._bkImage.Draw(e.Graphics, this.Bounds);
+                this._bkImage.Draw(e.Graphics, this.ClientRectangle);
             }
         }
         protected override void OnPaint(PaintEventArgs e) {
@@ -312,16 +313,16 @@ namespace iiPipeServer {
         /// </summary>
         private int _pos;
         /// <summary>
-        /// Sorts the point against the form bounds into the 3x3 code above (row * 10 + column); 11
-        /// is inside. An inside point lower than TitleHeight gives -1, which neither moves nor
-        /// resizes.
+        /// Sorts the point against the form's edges, BorderWidth wide, into the 3x3 code above
+        /// (row * 10 + column); 11 is inside. An inside point lower than TitleHeight gives -1,
+        /// which neither moves nor resizes.
         /// </summary>
         private int GetPos(int x, int y) {
-            int left1 = 0;
-            int left2 = this.Width;
+            int left1 = this._borderWidth;
+            int left2 = this.Width - this._borderWidth;
 
-            int top1 = 0;
-            int top2 = this.Height;
+            int top1 = this._borderWidth;
+            int top2 = this.Height - this._borderWidth;
 
             if (x < left1) _pos = 0;
             else if (x < left2) _pos = 1;

@@ -98,8 +98,9 @@ namespace iiPipeServer
 
         private void form_mail_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Closing only hides the window. Cancelling the close keeps this form alive so IIPlus
-            // can show it again through its fm field.
+            // A user's close only hides the window. Cancelling it keeps this form alive so IIPlus
+            // can show it again through its fm field; an application exit or shutdown closes it.
+            if (e.CloseReason != CloseReason.UserClosing) return;
             this.Hide();
             e.Cancel = true;
             isload = true;

@@ -60,6 +60,9 @@ namespace iiPipeServer
             Bitmap bmp = new Bitmap(84, 21);
             Graphics g = Graphics.FromImage(bmp);
             bkimag.Draw(g, new Rectangle(0, 0, bkimag._bounds.Width, bkimag._bounds.Height));
+            g.Dispose();
+            // The bitmap this one replaces is not drawn again.
+            if (this.BackgroundImage != null) this.BackgroundImage.Dispose();
             return bmp;
         }
 

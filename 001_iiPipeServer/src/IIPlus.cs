@@ -18,7 +18,8 @@ namespace iiPipeServer
         private Dictionary<string, Thread> FormThread;
         private form_mail fm;
         /// <summary>
-        /// Keyed by form Name: "showmail", "tipform", or a FormType letter followed by an id.
+        /// Keyed by form Name: "showmail", "tipform", or a FormType letter followed by an id. Window
+        /// threads change it and FormThread as they close, so both are used under lock (FormList).
         /// </summary>
         Dictionary<string, Form> FormList;
         public List<Thread> ExpiredThread;
@@ -133,9 +134,9 @@ namespace iiPipeServer
         }
 
         /// <summary>
-        /// fm is assigned on the new thread, so it stays null until that thread runs. It is never
-        /// reset afterward, and form_mail hides instead of closing, so later calls only show it
-        /// again.
+        /// fm is assigned on the new thread, and ShowForm returns once that window is up, so the
+        /// next call finds it. It is never reset afterward, and form_mail hides instead of closing,
+        /// so later calls only show it again.
         /// </summary>
         public void ShowMail()
         {
@@ -150,8 +151,11 @@ namespace iiPipeServer
                         fm.FormClosed += new FormClosedEventHandler(fm_FormClosed);
                         // Remove before Add, so a stale entry under the same key cannot make Add
                         // throw.
-                        FormList.Remove(fm.Name);
-                        FormList.Add(fm.Name, fm);
+                        lock (FormList)
+                        {
+                            FormList.Remove(fm.Name);
+                            FormList.Add(fm.Name, fm);
+                        }
                         Application.EnableVisualStyles();
                         Application.Run(fm);
                     }));
@@ -175,9 +179,11 @@ namespace iiPipeServer
             else
             {
                 string formid = ((char)FormType.发信窗口) + dytid.ToString();
-                if (FormList.ContainsKey(formid) && !FormList[formid].IsDisposed)
+                Form open;
+                lock (FormList) FormList.TryGetValue(formid, out open);
+                if (open != null && !open.IsDisposed)
                 {
-                    SetCenterBound(FormList[formid]);
+                    SetCenterBound(open);
                 }
                 else
                 {
@@ -190,8 +196,11 @@ namespace iiPipeServer
                     param["user"] = new CLSVData(temp);
                     fsm.ReSetData(param);
                     ShowForm(fsm);
-                    FormList.Remove(formid);
-                    FormList.Add(formid, fsm);
+                    lock (FormList)
+                    {
+                        FormList.Remove(formid);
+                        FormList.Add(formid, fsm);
+                    }
                 }
             }
         }
@@ -199,9 +208,11 @@ namespace iiPipeServer
         public void OpenMail(int mailid)
         {
             string formid = ((char)FormType.私信窗口) + mailid.ToString();
-            if (FormList.ContainsKey(formid) && !FormList[formid].IsDisposed)
+            Form open;
+            lock (FormList) FormList.TryGetValue(formid, out open);
+            if (open != null && !open.IsDisposed)
             {
-                SetCenterBound(FormList[formid]);
+                SetCenterBound(open);
             }
             else
             {
@@ -212,8 +223,11 @@ namespace iiPipeServer
                 param["mailid"] = (CLSVData)mailid;
                 fcm.ReSetData(param);
                 ShowForm(fcm);
-                FormList.Remove(formid);
-                FormList.Add(formid, fcm);
+                lock (FormList)
+                {
+                    FormList.Remove(formid);
+                    FormList.Add(formid, fcm);
+                }
             }
         }
 
@@ -322,9 +336,11 @@ namespace iiPipeServer
             string formid = "tipform";
             // Only one tip window exists. If it is already open, ReShow runs on that window's own
             // thread before the window is brought forward.
-            if (FormList.ContainsKey(formid))
+            Form open;
+            lock (FormList) FormList.TryGetValue(formid, out open);
+            if (open != null)
             {
-                TipForm tipform = (TipForm)FormList[formid];
+                TipForm tipform = (TipForm)open;
                 SetCenterBound(tipform,
                     new ThreadStart(
                     delegate
@@ -341,7 +357,7 @@ namespace iiPipeServer
                 ShowForm(tipform);
                 // Add without Remove is fine here because this branch runs only when the key is
                 // absent.
-                FormList.Add(tipform.Name, tipform);
+                lock (FormList) FormList.Add(tipform.Name, tipform);
             }
         }
 
@@ -402,22 +418,29 @@ namespace iiPipeServer
         private void fm_FormClosed(object sender, FormClosedEventArgs e)
         {
             Form form = (Form)sender;
-            FormList.Remove(form.Name);
-            Thread td = FormThread[form.Name];
-            ExpiredThread.Add(td);
-            FormThread.Remove(form.Name);
+            lock (FormList)
+            {
+                FormList.Remove(form.Name);
+                Thread td = FormThread[form.Name];
+                ExpiredThread.Add(td);
+                FormThread.Remove(form.Name);
+            }
         }
 
         public void Dispose()
         {
             // The keys are copied first because closing a form can remove its entry from FormList
-            // while the loop runs. The ContainsKey check then skips keys already removed.
-            string[] formids=new string[FormList.Keys.Count];
-            FormList.Keys.CopyTo(formids, 0);
+            // while the loop runs. The TryGetValue check then skips keys already removed.
+            string[] formids;
+            lock (FormList)
+            {
+                formids = new string[FormList.Keys.Count];
+                FormList.Keys.CopyTo(formids, 0);
+            }
             foreach (string formid in formids)
             {
-                if(!FormList.ContainsKey(formid)) continue;
-                Form form = FormList[formid];
+                Form form;
+                lock (FormList) if (!FormList.TryGetValue(formid, out form)) continue;
                 if (!form.IsDisposed)
                 {
                     form.Invoke(new SetForm(CloseForm), form, null);
@@ -431,10 +454,16 @@ namespace iiPipeServer
             Thread td = new Thread(new ParameterizedThreadStart(DoWork));
             // Windows Forms, and the WebBrowser control in particular, need an STA thread.
             td.SetApartmentState(ApartmentState.STA);
-            td.Start(form);
             // Keyed by form name, so Add throws if a thread is still registered under the same
-            // name.
-            FormThread.Add(form.Name, td);
+            // name. The lock keeps the window's FormClosed waiting until its thread is registered.
+            lock (FormList)
+            {
+                td.Start(form);
+                FormThread.Add(form.Name, td);
+            }
+            // Callers Invoke on the window next. Until its thread has made the window, Invoke fails
+            // or runs on the caller's thread, so this waits until Invoke reaches the window's own.
+            SpinWait.SpinUntil(() => form.InvokeRequired || !td.IsAlive);
         }
         private void DoWork(object _form)
         {
@@ -446,15 +475,26 @@ namespace iiPipeServer
         {
             Thread thd_show = new Thread(func);
             thd_show.SetApartmentState(ApartmentState.STA);
-            thd_show.Start();
-            FormThread.Add(key, thd_show);
+            lock (FormList)
+            {
+                thd_show.Start();
+                FormThread.Add(key, thd_show);
+            }
+            // As above, for the window that func makes and lists under key.
+            SpinWait.SpinUntil(() =>
+            {
+                Form form;
+                lock (FormList) FormList.TryGetValue(key, out form);
+                return form != null && form.InvokeRequired || !thd_show.IsAlive;
+            });
         }
         private void CloseForm(Form form,ThreadStart func)
         {
             if (func != null)
                 func();
-            form.Dispose();
+            // Close first, so FormClosed drops the window from FormList and FormThread.
             form.Close();
+            form.Dispose();
             // Ends only this thread's message loop; Dispose closes each window on its own thread.
             Application.ExitThread();
         }

@@ -35,6 +35,7 @@ namespace iiPipeServer {
             Graphics g = Graphics.FromImage(img);
             Rectangle _dstRect = new Rectangle(0, 0, 27, 27);
             g.DrawImage(Properties.Resources.tip_button, _dstRect, _srcRect[(int)icontype], GraphicsUnit.Pixel);
+            g.Dispose();
             pic_ico.Image = img;
 
             this.lbl_msg.BackColor = Color.FromArgb(0, Color.White);
@@ -62,7 +63,7 @@ namespace iiPipeServer {
         /// Stretches the tip background over the whole form on every paint.
         /// </summary>
         protected override void OnPaintBackground(PaintEventArgs e) {
-            _bkImage.Draw(e.Graphics, this.Bounds);
+            _bkImage.Draw(e.Graphics, this.ClientRectangle);
         }
 
         private void TipForm_Load(object sender, EventArgs e) {

@@ -6,6 +6,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Pipes;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -236,12 +238,52 @@ namespace Backend.Tests
             fx.AskOne("{\"type\":\"validate\",\"dytid\":5,\"token\":\"good\"}");
             Assert.True(fx.AskOne("{\"type\":\"showtip\",\"icontype\":0,\"msg\":\"x\"}")["Succeed"].ValueBool);
             Assert.True(WaitFor(() => Drawn("tipform")));
-            Assert.True(fx.AskOne("{\"type\":\"showmail\"}")["Succeed"].ValueBool);
+            // Asked twice before its thread has made it, the mail list still opens once.
+            foreach (string answer in fx.Ask("{\"type\":\"showmail\"}", "{\"type\":\"showmail\"}"))
+                Assert.True(new CLSHashtable().initWithNSString(answer)["Succeed"].ValueBool, answer);
             Assert.True(WaitFor(() => Drawn("showmail")));
+            Assert.Single(Application.OpenForms.Cast<Form>(), f => f.Name == "showmail");
 
             Task<string[]> dispose = Task.Run(() => fx.Ask("{\"type\":\"dispose\"}"));
             Assert.True(dispose.Wait(5000), "dispose was not answered");
             Assert.True(WaitFor(() => Application.OpenForms.Count == 0));
+
+            // The closed tip window is forgotten, so the next tip opens a new one, and a dispose
+            // right after it closes it.
+            foreach (string answer in fx.Ask("{\"type\":\"showtip\",\"icontype\":1,\"msg\":\"y\"}", "{\"type\":\"dispose\"}"))
+                Assert.True(new CLSHashtable().initWithNSString(answer)["Succeed"].ValueBool, answer);
+            Assert.True(WaitFor(() => Application.OpenForms.Count == 0));
+        }
+
+        [Fact]
+        public void ApplicationExitClosesTheMailList()
+        {
+            fx.AskOne("{\"type\":\"validate\",\"dytid\":5,\"token\":\"good\"}");
+            Assert.True(fx.AskOne("{\"type\":\"showmail\"}")["Succeed"].ValueBool);
+            Assert.True(WaitFor(() => Drawn("showmail")));
+
+            Form form = FindForm("showmail");
+            form.Invoke(new MethodInvoker(Application.Exit));
+            Assert.True(WaitFor(() => Application.OpenForms.Count == 0));
+        }
+
+        [Fact]
+        public void ResizableFormShowsResizeCursorsOnlyOnItsEdges()
+        {
+            using (CustomForm form = new CustomForm { IsResizable = true })
+            {
+                MethodInfo move = typeof(CustomForm).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance);
+                Func<int, int, Cursor> at = (x, y) =>
+                {
+                    move.Invoke(form, new object[] { new MouseEventArgs(MouseButtons.None, 0, x, y, 0) });
+                    return form.Cursor;
+                };
+                Assert.Equal(Cursors.SizeWE, at(2, 150));
+                Assert.Equal(Cursors.SizeNS, at(200, form.Height - 2));
+                Assert.Equal(Cursors.SizeNWSE, at(form.Width - 2, form.Height - 2));
+                Assert.Equal(Cursors.Default, at(200, 30));
+                Assert.Equal(Cursors.Default, at(200, 150));
+            }
         }
 
         /// <summary>
