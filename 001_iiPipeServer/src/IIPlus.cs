@@ -179,8 +179,7 @@ namespace iiPipeServer
             else
             {
                 string formid = ((char)FormType.发信窗口) + dytid.ToString();
-                Form open;
-                lock (FormList) FormList.TryGetValue(formid, out open);
+                Form open = GetForm(formid);
                 if (open != null && !open.IsDisposed)
                 {
                     SetCenterBound(open);
@@ -208,8 +207,7 @@ namespace iiPipeServer
         public void OpenMail(int mailid)
         {
             string formid = ((char)FormType.私信窗口) + mailid.ToString();
-            Form open;
-            lock (FormList) FormList.TryGetValue(formid, out open);
+            Form open = GetForm(formid);
             if (open != null && !open.IsDisposed)
             {
                 SetCenterBound(open);
@@ -336,8 +334,7 @@ namespace iiPipeServer
             string formid = "tipform";
             // Only one tip window exists. If it is already open, ReShow runs on that window's own
             // thread before the window is brought forward.
-            Form open;
-            lock (FormList) FormList.TryGetValue(formid, out open);
+            Form open = GetForm(formid);
             if (open != null)
             {
                 TipForm tipform = (TipForm)open;
@@ -430,7 +427,7 @@ namespace iiPipeServer
         public void Dispose()
         {
             // The keys are copied first because closing a form can remove its entry from FormList
-            // while the loop runs. The TryGetValue check then skips keys already removed.
+            // while the loop runs. The null check then skips keys already removed.
             string[] formids;
             lock (FormList)
             {
@@ -439,8 +436,8 @@ namespace iiPipeServer
             }
             foreach (string formid in formids)
             {
-                Form form;
-                lock (FormList) if (!FormList.TryGetValue(formid, out form)) continue;
+                Form form = GetForm(formid);
+                if (form == null) continue;
                 if (!form.IsDisposed)
                 {
                     form.Invoke(new SetForm(CloseForm), form, null);
@@ -483,10 +480,18 @@ namespace iiPipeServer
             // As above, for the window that func makes and lists under key.
             SpinWait.SpinUntil(() =>
             {
-                Form form;
-                lock (FormList) FormList.TryGetValue(key, out form);
+                Form form = GetForm(key);
                 return form != null && form.InvokeRequired || !thd_show.IsAlive;
             });
+        }
+        /// <summary>
+        /// The window listed under formid, or null.
+        /// </summary>
+        private Form GetForm(string formid)
+        {
+            Form form;
+            lock (FormList) FormList.TryGetValue(formid, out form);
+            return form;
         }
         private void CloseForm(Form form,ThreadStart func)
         {

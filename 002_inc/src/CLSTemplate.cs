@@ -320,7 +320,8 @@ public class CLSTemplate
             #endregion
 
             // Resolution order: the loop levels chosen by "parent" steps, farthest first, then the
-            // current loop item, then the root data. The first candidate that resolves the whole path wins.
+            // current loop item, then the root data. The first candidate that resolves the whole
+            // path wins.
             curContent.Add(_contexts[_contexts.Count - 1].DataItem);
         }
 

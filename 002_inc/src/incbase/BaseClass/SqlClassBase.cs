@@ -47,9 +47,8 @@ namespace incbase.BaseClass
         {
             // Built on each access from the table held at that moment, so a refill or a new Data
             // shows.
-            get { m_value = new SCDataBase(ht_this, propertys, propertysview); return m_value; }
+            get { return new SCDataBase(ht_this, propertys, propertysview); }
         }
-        private SCDataBase m_value = null;
         #endregion
 
         private List<string> primarynames = new List<string>();
