@@ -162,7 +162,7 @@ namespace iiPipeServer
             }
             else
             {
-                SetCenterBound((Form)fm);
+                SetCenterBound(fm);
             }
         }
 

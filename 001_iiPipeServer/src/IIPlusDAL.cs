@@ -286,7 +286,7 @@ namespace iiPipeServer
             CLSArrayList cal = cht["list"].ValueCLSArrayList;
             for (int i = 0; i < cal.Count; i++)
             {
-                CLSVData temp = (CLSVData)cal[i];
+                CLSVData temp = cal[i];
                 int key = temp["dytid"].ValueInt;
                 if (!UserList.ContainsKey(key))
                 {

@@ -1360,7 +1360,7 @@ public class CLSTemplate
                     list.Add(GetExpressionValue(exp2[i]));
                 }
 
-                ie = list.GetEnumerator() as IEnumerator;
+                ie = list.GetEnumerator();
             }
             ci.ForStart = 0;
             ci.ForEnd = -1;

@@ -128,11 +128,11 @@ namespace incbase
 		{
 			if (con is System.Web.UI.WebControls.Label)
 			{
-				WXF.WriteString(((System.Web.UI.WebControls.Label)(object)con).Text);
+				WXF.WriteString(((System.Web.UI.WebControls.Label)con).Text);
 			}
 			if (con is System.Web.UI.WebControls.TextBox)
 			{
-				System.Web.UI.WebControls.TextBox t = (System.Web.UI.WebControls.TextBox)(object)con;
+				System.Web.UI.WebControls.TextBox t = (System.Web.UI.WebControls.TextBox)con;
 				WXF.WriteStartElement("input");
 				XML_WriteAttributes(ref WXF,
 					"type", "text",
@@ -143,7 +143,7 @@ namespace incbase
 					"Width", t.Width,
 					"size", t.Columns,
 					"value", t.Text);
-				WXF.WriteString(((System.Web.UI.WebControls.TextBox)(object)con).Text);
+				WXF.WriteString(((System.Web.UI.WebControls.TextBox)con).Text);
 				WXF.WriteEndElement();
 			}
 		}

@@ -47,7 +47,7 @@ namespace inc.BaseClass
                     sw.Close();
                 }
                 finally {
-                    if (sw != null) ((IDisposable)sw).Dispose();
+                    if (sw != null) sw.Dispose();
                 }
             }
         }
