@@ -192,7 +192,6 @@ public class CLSTemplate
     /// <returns>返回表达式值</returns>
     protected virtual object GetExpressionValue(string exp)
     {
-        object ret2;
         // Variables are replaced by quoted literals before lookup, so the cache key is the final
         // script text and two calls with different data never share an entry.
         exp = InjectionVariables(exp, true);
@@ -264,9 +263,7 @@ public class CLSTemplate
             #endregion
         }
 
-        ret2 = ret;
-
-        return ret2;
+        return ret;
     }
     #endregion 表达式值判断及类型转换部分(需要增强)
 
@@ -665,11 +662,8 @@ public class CLSTemplate
             #region 执行
             List<int> for_index = new List<int>();
 
-            ContextInfo ci2 = new ContextInfo();
             List<ContextInfo> ctxs = _contexts;
             List<bool> ifs = new List<bool>();
-
-            ci2.Context = _data;
 
             for (i = 0; i < cmds.Count; i++)
             {

@@ -119,8 +119,6 @@ namespace incbase
 					(objs[i + 1] is string && ((string)objs[i + 1] == null || (string)objs[i + 1] == ""))
 					)
 					continue;
-				string showname = objs[i].ToString();
-				string showvalue = objs[i + 1].ToString();
 				WXF.WriteAttributeString(objs[i].ToString(), objs[i + 1].ToString());
 			}
 		}
@@ -188,7 +186,6 @@ namespace incbase
 		{
 			if (NVs == null)
 				return "";
-			StringBuilder sb = new StringBuilder();
 			MemoryStream ms = new MemoryStream();
 			XmlTextWriter WXF = new XmlTextWriter(ms, ConfigBase.DefaultEncoding);
 			WXF.Formatting = Formatting.Indented;
@@ -241,7 +238,6 @@ namespace incbase
 			WXF.WriteEndDocument();
 			WXF.Flush();
 			string str = Convert_String(ms);
-			int strlength = str.Length;
 			WXF.Close();
 			return str;
 		}
@@ -1240,8 +1236,7 @@ namespace incbase
 			try
 			{
 				long ret = System.Net.IPAddress.Parse(ip).Address;
-				int ltr = (int)ret;
-				return ltr;
+				return (int)ret;
 			}
 			catch
 			{
@@ -1391,7 +1386,6 @@ namespace incbase
 		}
 		public static System.Web.UI.HtmlControls.HtmlTableRow HTML_Record_AddLine(System.Web.UI.HtmlControls.HtmlTable TRecord, int index, params object[] objs)
 		{
-			ArrayList AL = new ArrayList();
 			System.Web.UI.HtmlControls.HtmlTableRow HTR = new System.Web.UI.HtmlControls.HtmlTableRow();
 			foreach (object o in objs)
 			{
@@ -1443,7 +1437,6 @@ namespace incbase
 		}
 		public static System.Web.UI.WebControls.TableRow HTML_Record_AddLine(System.Web.UI.WebControls.Table TRecord, params object[] objs)
 		{
-			ArrayList AL = new ArrayList();
 			System.Web.UI.WebControls.TableRow HTR = new System.Web.UI.WebControls.TableRow();
 			foreach (object o in objs)
 			{

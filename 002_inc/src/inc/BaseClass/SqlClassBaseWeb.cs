@@ -54,7 +54,7 @@ namespace inc.BaseClass
         public static bool IsFill(SqlClassBaseWeb sqlclass, bool wantret, string msgfalse, string msgtrue, int code)
         {
             if (sqlclass == null) return false;
-            bool fill = sqlclass != null && sqlclass != null && sqlclass.Fill; //刚刚一次的查询的值
+            bool fill = sqlclass != null && sqlclass.Fill; //刚刚一次的查询的值
             bool ret = false; if (fill && wantret) ret=true;
             if (!wantret && !fill) ret=true;
             if (!ret) return sqlclass.Operator.RetFor(false, msgfalse, code, sqlclass);
@@ -74,17 +74,16 @@ namespace inc.BaseClass
                 else if (v.Value is NameValue) {
                     NameValue p = (NameValue)v.Value;
                     WXF.WriteAttributeString("name", p.Name);
-                    if (p.Attributes != null) { foreach (NameValue att in p.Attributes) { NameValue nv = att; WXF.WriteAttributeString(nv.Name, nv.Value==null?"":nv.Value.ToString()); } }
+                    if (p.Attributes != null) { foreach (NameValue att in p.Attributes) { WXF.WriteAttributeString(att.Name, att.Value==null?"":att.Value.ToString()); } }
                 }
                 else if (v.Value is NameValue[]) { 
                     NameValue[] ns=(NameValue[])v.Value;
                     int i=0;
-                    foreach (NameValue p in ns) { 
-                        NameValue nv=p;
+                    foreach (NameValue nv in ns) { 
                         i++;
                         if (nv.Value == null) { continue; }
                         WXF.WriteStartElement(nv.Name); WXF.WriteAttributeString("index", i.ToString());
-                        if (nv.Attributes != null) { foreach (NameValue att in nv.Attributes) { NameValue nvv = att; WXF.WriteAttributeString(nvv.Name, nvv.Value==null?"":nvv.Value.ToString()); } }
+                        if (nv.Attributes != null) { foreach (NameValue att in nv.Attributes) { WXF.WriteAttributeString(att.Name, att.Value==null?"":att.Value.ToString()); } }
                         WXF.WriteString(nv.Value.ToString());
                         WXF.WriteEndElement();
                     }
@@ -110,7 +109,6 @@ namespace inc.BaseClass
 
         public string XML_NameValues(string RootName,int code,IEnumerable NVs) { 
             if(NVs==null) return "";
-            StringBuilder stringbuilder = new StringBuilder();
             System.IO.MemoryStream Stream;
             XmlTextWriter WXF;
             Stream = new System.IO.MemoryStream();
@@ -131,7 +129,6 @@ namespace inc.BaseClass
             WXF.WriteEndDocument(); // 结束XML文档
             WXF.Flush();
             string source = FuncClassBase.Convert_String(Stream);
-            int l = source.Length;
             WXF.Close();
             return source;        
         }

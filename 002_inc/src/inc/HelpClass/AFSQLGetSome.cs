@@ -19,8 +19,7 @@ namespace inc.HelpClass {
         /// count.
         /// </summary>
         public override List<Hashtable> Func_Exec() {
-            List<Hashtable> ret = FuncClassBase.SQL_GetSomeLine(Operator, table, orderby, Fields, ObjWheres);
-            return ret;
+            return FuncClassBase.SQL_GetSomeLine(Operator, table, orderby, Fields, ObjWheres);
         }
 
     }

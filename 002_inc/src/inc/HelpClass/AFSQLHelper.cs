@@ -225,10 +225,9 @@ namespace inc.HelpClass {
             // Fewer than 3 entries means no complete where condition. Returning -1 here keeps a
             // delete from running over the whole table.
             if (ObjWheres.Count < 3)return -1;
-            ArrayList SQL_Obj = ObjWheres;
             // On success this returns the operator's result code rather than a row count. Failure
             // returns -1.
-            return FuncClassBase.SQL_Delete(Operator, table, SQL_Obj) ? Operator.RetMsg.Code:-1;
+            return FuncClassBase.SQL_Delete(Operator, table, ObjWheres) ? Operator.RetMsg.Code:-1;
         }
 
     }

@@ -23,9 +23,7 @@ namespace inc.HelpClass {
                 return -1;
             if (ObjUpdates.Count < 3)
                 return -1;
-            var wheres = ObjWheres;
-            var updates = ObjUpdates;
-            return FuncClassBase.SQL_UpdateLines(Operator, table, wheres, updates) ? Operator.RetMsg.Code : -1;
+            return FuncClassBase.SQL_UpdateLines(Operator, table, ObjWheres, ObjUpdates) ? Operator.RetMsg.Code : -1;
         }
 
     }

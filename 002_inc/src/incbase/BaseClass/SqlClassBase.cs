@@ -94,7 +94,7 @@ namespace incbase.BaseClass
                 // An empty table returns early and leaves Fill unchanged.
                 if (hashtable.Count == 0) return;
                 // The caller's Hashtable is adopted by reference, not copied.
-                ht_this = (Hashtable)objs[1];
+                ht_this = hashtable;
                 Fill = true;
             }
             else
@@ -587,8 +587,7 @@ namespace incbase.BaseClass
                     if (nvalue.Attributes != null)
                         foreach (NameValue nv in nvalue.Attributes)
                         {
-                            NameValue nv2 = nv;
-                            WXF.WriteAttributeString(nv2.Name, nv2.Value == null ? "" : nv2.Value.ToString());
+                            WXF.WriteAttributeString(nv.Name, nv.Value == null ? "" : nv.Value.ToString());
                         }
                     if(nvalue.Value!=null)
                     WXF.WriteString(nvalue.Value.ToString());
@@ -599,18 +598,16 @@ namespace incbase.BaseClass
                     // index is 1-based and counts items that are skipped for null values, so the
                     // numbers can have gaps.
                     int index = 0;
-                    foreach (NameValue nv in nvalues)
+                    foreach (NameValue nvalue in nvalues)
                     {
-                        NameValue nvalue = nv;
                         index++;
                         if (nvalue.Value == null) continue;
                         WXF.WriteStartElement(nvalue.Name);
                         WXF.WriteAttributeString("index", index.ToString());
                         if (nvalue.Attributes != null)
-                            foreach (NameValue nv2 in nvalue.Attributes)
+                            foreach (NameValue nv in nvalue.Attributes)
                             {
-                                NameValue nvalues2 = nv2;
-                                WXF.WriteAttributeString(nvalues2.Name, nvalues2.Value == null ? "" : nvalues2.Value.ToString());
+                                WXF.WriteAttributeString(nv.Name, nv.Value == null ? "" : nv.Value.ToString());
                             }
                         WXF.WriteString(nvalue.Value.ToString());
                         WXF.WriteEndElement();
@@ -643,7 +640,7 @@ namespace incbase.BaseClass
         /// </summary>
         public static bool IsFill(SqlClassBase sqlclass)
         {
-            if (sqlclass == null||sqlclass==null) return false;
+            if (sqlclass == null) return false;
             return sqlclass.Fill;
         }
         /// <summary>
