@@ -241,11 +241,11 @@ public class CLSTemplate
         else
         {
             #region 已经缓存了的情况下,进行后台的异步处理内容
-            int _index = 0;
-            lock (_ve_cache_lock) _ve_cache_keys_index.TryGetValue(exp, out _index);
+            int index = 0;
+            lock (_ve_cache_lock) _ve_cache_keys_index.TryGetValue(exp, out index);
             // Only keys within the first 100 positions are moved to the back, treating them as
             // next in line for eviction. A key that is not indexed reads as 0 and is also moved.
-            if (_index < 100)
+            if (index < 100)
             {
                 _ve_cache_wq.Enqueue(delegate
                 {
@@ -271,13 +271,13 @@ public class CLSTemplate
     /// <summary>
     /// 获取数据集合中一个变量值的功能
     /// </summary>
-    /// <param userid="path2">数据集合路径</param>
+    /// <param name="fullpath">数据集合路径</param>
     /// <returns>返回基本数据类型以及IEnumerable的变量</returns>
-    protected virtual object GetObject(string path2)
+    protected virtual object GetObject(string fullpath)
     {
         // Concat turns a null path into an empty string.
-        path2 = string.Concat(path2);
-        string path = path2.TrimStart('#');
+        fullpath = string.Concat(fullpath);
+        string path = fullpath.TrimStart('#');
         // Example: "#parent.parent.name" splits into parent, parent, name. Each leading "parent"
         // steps one loop context outward and is removed from the list.
         List<string> paths = new List<string>(path.Split('.'));
@@ -334,7 +334,6 @@ public class CLSTemplate
             //逐级赋值	 
             foreach (string path_item in paths)
             {
-                string _p2 = path_item;
                 bool is_level_jump = false;
                 // A CLSVData wrapping a non-hashtable value falls through to reflection-style
                 // evaluation of the unwrapped value.
@@ -344,14 +343,14 @@ public class CLSTemplate
                     {
                         CLSHashtable tmp_obj = obj as CLSHashtable;
 
-                        if (!tmp_obj.ContainsKey(_p2.Trim()))
+                        if (!tmp_obj.ContainsKey(path_item.Trim()))
                         {
                             suc = false;
                             break;
                         }
 
                         //obj为数据集合时取下一轮的复合
-                        obj = tmp_obj[_p2.Trim()].Value;
+                        obj = tmp_obj[path_item.Trim()].Value;
                     }
                     else if (obj is CLSVData)
                     {
@@ -361,13 +360,13 @@ public class CLSTemplate
                         {
                             CLSHashtable tmp_hs = obj_v.Value as CLSHashtable;
 
-                            if (!tmp_hs.ContainsKey(_p2.Trim()))
+                            if (!tmp_hs.ContainsKey(path_item.Trim()))
                             {
                                 suc = false;
                                 break;
                             }
                             //obj为数据集合时取下一轮的复合
-                            obj = tmp_hs[_p2.Trim()].Value;
+                            obj = tmp_hs[path_item.Trim()].Value;
                         }
                         else
                         {
@@ -379,7 +378,7 @@ public class CLSTemplate
                 else if (obj is ContextInfo)
                 {
                     //obj为自己实现的ContextInfo（foreach时的特定索引值）时取下一轮的复合
-                    obj = (obj as ContextInfo)[_p2.Trim()];
+                    obj = (obj as ContextInfo)[path_item.Trim()];
                 }
                 else
                 {
@@ -395,7 +394,7 @@ public class CLSTemplate
                     System.Reflection.MethodInfo mi = obj.GetType().GetMethod("CLSGetValue");
                     if (mi != null)
                     {
-                        obj = mi.Invoke(obj, new object[] { _p2 });
+                        obj = mi.Invoke(obj, new object[] { path_item });
                         if (string.IsNullOrEmpty(string.Concat(obj)))
                         {
                             suc = false;
@@ -411,7 +410,7 @@ public class CLSTemplate
                 }
                 if (is_level_jump)
                 {
-                    obj = Lib.EvaluateValue(obj, _p2);
+                    obj = Lib.EvaluateValue(obj, path_item);
                     // An empty string value counts the same as a missing one here.
                     if (string.IsNullOrEmpty(string.Concat(obj)))
                     {
@@ -435,8 +434,8 @@ public class CLSTemplate
     /// <summary>
     /// 注入变量功能
     /// </summary>
-    /// <param userid="exp">表达式内容</param>
-    /// <param userid="returnConstString">是否需要引号的</param>
+    /// <param name="exp">表达式内容</param>
+    /// <param name="returnConstString">是否需要引号的</param>
     /// <returns>返回结果内容</returns>
     protected virtual string InjectionVariables(string exp, bool returnConstString)
     {
@@ -504,8 +503,8 @@ public class CLSTemplate
     /// <summary>
     /// 外部调用
     /// </summary>
-    /// <param userid="obj">参数对象</param>
-    /// <param userid="param">参数</param>
+    /// <param name="obj">参数对象</param>
+    /// <param name="param">参数</param>
     /// <returns>返回对象</returns>
     protected virtual object ExternalParam(object obj, string param)
     {
@@ -529,9 +528,9 @@ public class CLSTemplate
     /// <summary>
     /// 【cdata】cmd_type_template
     /// </summary>
-    /// <param userid="template"></param>
-    /// <param userid="startStr"></param>
-    /// <param userid="endStr"></param>
+    /// <param name="template"></param>
+    /// <param name="startStr"></param>
+    /// <param name="endStr"></param>
     private void PretreatmentCdata(ref string template,
         string startStr, string endStr)
     {
@@ -588,8 +587,8 @@ public class CLSTemplate
     /// <summary>
     /// 执行函数
     /// </summary>
-    /// <param userid="template"></param>
-    /// <param userid="baseDir"></param>
+    /// <param name="template"></param>
+    /// <param name="baseDir"></param>
     protected void Execute(string template, string baseDir)
     {
         #region 解释上下文
@@ -710,14 +709,14 @@ public class CLSTemplate
                         {
                             for_index.Add(i);
 
-                            ContextInfo ci3 = new ContextInfo();
+                            ContextInfo newctx = new ContextInfo();
 
                             if (_stopWrites == 0)
                             {
                                 // The loop is entered with output suppressed. Output is re-enabled
                                 // only when there is a first item, or when start <= end. An empty
                                 // loop stays suppressed until its end marker.
-                                IEnumerator ie = Execute_for(ci, ci3);
+                                IEnumerator ie = Execute_for(ci, newctx);
                                 _stopWrites++;
 
                                 if (ie != null)
@@ -729,19 +728,19 @@ public class CLSTemplate
                                     catch (NotSupportedException) { }
                                     if (ie.MoveNext())
                                     {
-                                        ci3.DataItem = ie.Current;
-                                        ci3.ItemIndex++;
-                                        ci3.Enumerator = ie;
+                                        newctx.DataItem = ie.Current;
+                                        newctx.ItemIndex++;
+                                        newctx.Enumerator = ie;
 
                                         _stopWrites--;
                                     }
                                 }
                                 else
                                 {
-                                    if (ci3.ForStart <= ci3.ForEnd)
+                                    if (newctx.ForStart <= newctx.ForEnd)
                                     {
-                                        ci3.DataItem = ci3.ForStart;
-                                        ci3.ItemIndex++;
+                                        newctx.DataItem = newctx.ForStart;
+                                        newctx.ItemIndex++;
                                         _stopWrites--;
                                     }
                                 }
@@ -749,7 +748,7 @@ public class CLSTemplate
 
                             // A loop that begins while output is already suppressed still pushes a
                             // context, so its end marker can pop a matching entry.
-                            ctxs.Add(ci3);
+                            ctxs.Add(newctx);
                         }
                         break;
                     case CmdType.For_end:
@@ -761,19 +760,19 @@ public class CLSTemplate
                         }
 
                         int j = ctxs.Count;
-                        ContextInfo ci4 = ctxs[j - 1];
+                        ContextInfo ctx = ctxs[j - 1];
 
-                        if (ci4.Enumerator != null)
+                        if (ctx.Enumerator != null)
                         {
-                            if (ci4.Enumerator.MoveNext())
+                            if (ctx.Enumerator.MoveNext())
                             {
                                 // Jumps back to the for command's index. The loop's ++ then
                                 // resumes right after it, and because for_index already holds i,
                                 // the context is not created again.
                                 i = for_index[j - _contexts_count - 1];
 
-                                ci4.DataItem = ci4.Enumerator.Current;
-                                ci4.ItemIndex++;
+                                ctx.DataItem = ctx.Enumerator.Current;
+                                ctx.ItemIndex++;
                             }
                             else
                             {
@@ -787,7 +786,7 @@ public class CLSTemplate
                             // "in" loop over a missing or empty collection (Execute_for's markers
                             // 0 and -1) or a range whose start is past its end. A loop pushed
                             // while output was already off keeps 0 and 0 and undoes nothing.
-                            if (ci4.ItemIndex == 0 && ci4.ForStart > ci4.ForEnd)
+                            if (ctx.ItemIndex == 0 && ctx.ForStart > ctx.ForEnd)
                             {
                                 _stopWrites--;
 
@@ -798,13 +797,13 @@ public class CLSTemplate
                             {
                                 // With a numeric range, both bounds are inclusive. For example,
                                 // 1,3 yields items 1, 2 and 3.
-                                int x = ++ci4.ForStart;
-                                if (x <= ci4.ForEnd)
+                                int x = ++ctx.ForStart;
+                                if (x <= ctx.ForEnd)
                                 {
                                     i = for_index[j - _contexts_count - 1];
 
-                                    ci4.DataItem = ci4.ForStart;
-                                    ci4.ItemIndex++;
+                                    ctx.DataItem = ctx.ForStart;
+                                    ctx.ItemIndex++;
                                 }
                                 else
                                 {
@@ -833,9 +832,9 @@ public class CLSTemplate
                             Write("\r\n执行报错：出现不成组的 if...else...end-if！");
                             return;
                         }
-                        int i2 = ifs.Count;
-                        b = ifs[i2 - 1];
-                        ifs[i2 - 1] = !b;
+                        int ifcount = ifs.Count;
+                        b = ifs[ifcount - 1];
+                        ifs[ifcount - 1] = !b;
                         if (b)
                         {
                             _stopWrites++;
@@ -853,13 +852,13 @@ public class CLSTemplate
                             Write("\r\n执行报错：出现不成组的 if...else...end-if！");
                             return;
                         }
-                        i2 = ifs.Count;
-                        b = ifs[i2 - 1];
+                        ifcount = ifs.Count;
+                        b = ifs[ifcount - 1];
                         if (!b)
                         {
                             _stopWrites--;
                         }
-                        ifs.RemoveAt(i2 - 1);
+                        ifs.RemoveAt(ifcount - 1);
                         break;
                 }
             }
@@ -1321,9 +1320,9 @@ public class CLSTemplate
             // Removes the word "in" and the space around it, leaving the source expression.
             // Comma-separated parts are evaluated as script expressions.
             string exp = Regex.Replace(cmd.Param, reg_str, string.Empty);
-            string[] exp2 = exp.Split(',');
+            string[] exps = exp.Split(',');
 
-            if (exp2.Length == 1)
+            if (exps.Length == 1)
             {
                 object obj = GetObject(exp);
 
@@ -1349,9 +1348,9 @@ public class CLSTemplate
             else
             {
                 List<object> list = new List<object>();
-                for (int i = 0; i < exp2.Length; i++)
+                for (int i = 0; i < exps.Length; i++)
                 {
-                    list.Add(GetExpressionValue(exp2[i]));
+                    list.Add(GetExpressionValue(exps[i]));
                 }
 
                 ie = list.GetEnumerator();
