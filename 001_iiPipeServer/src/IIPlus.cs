@@ -169,10 +169,10 @@ namespace iiPipeServer
         public void ShowSendMail(int dytid)
         {
             CLSHashtable cht;
-            UserInfo temp = GetUser(dytid, out cht);
+            UserInfo user = GetUser(dytid, out cht);
             // If the user is unknown and the server lookup fails, no window opens; the failed
             // result goes to Succeed handlers.
-            if (temp == null)
+            if (user == null)
             {
                 Succeed(cht);
             }
@@ -192,7 +192,7 @@ namespace iiPipeServer
                     fsm.Name = formid;
                     fsm.FormClosed += new FormClosedEventHandler(fm_FormClosed);
                     CLSHashtable param = new CLSHashtable();
-                    param["user"] = new CLSVData(temp);
+                    param["user"] = new CLSVData(user);
                     fsm.ReSetData(param);
                     ShowForm(fsm);
                     lock (FormList)

@@ -190,12 +190,12 @@ namespace iiPipeServer
         /// </summary>
         public UserInfo GetUser(int dytid)
         {
-            UserInfo temp = null;
+            UserInfo user = null;
             if (UserList.ContainsKey(dytid))
             {
-                temp = UserList[dytid];
+                user = UserList[dytid];
             }
-            return temp;
+            return user;
         }
 
         public CLSHashtable BeFriend(int dytid)
@@ -286,18 +286,18 @@ namespace iiPipeServer
             CLSArrayList cal = cht["list"].ValueCLSArrayList;
             for (int i = 0; i < cal.Count; i++)
             {
-                CLSVData temp = cal[i];
-                int key = temp["dytid"].ValueInt;
+                CLSVData item = cal[i];
+                int key = item["dytid"].ValueInt;
                 if (!UserList.ContainsKey(key))
                 {
                     UserInfo user = new UserInfo();
-                    user.uid = temp["uid"].ValueInt;
-                    user.dytid = temp["dytid"].ValueInt;
-                    user.nick = temp["nick"].ValueString;
-                    user.photo = temp["photo"].ValueString;
-                    user.desc = temp["desc"].ValueString;
-                    user.sex = temp["sex"].ValueBool;
-                    user.age = temp["age"].ValueInt;
+                    user.uid = item["uid"].ValueInt;
+                    user.dytid = item["dytid"].ValueInt;
+                    user.nick = item["nick"].ValueString;
+                    user.photo = item["photo"].ValueString;
+                    user.desc = item["desc"].ValueString;
+                    user.sex = item["sex"].ValueBool;
+                    user.age = item["age"].ValueInt;
                     UserList.Add(key, user);
                     if (!string.IsNullOrEmpty(user.photo)) DownLoadImgAsync(key, user.photo);
                 }

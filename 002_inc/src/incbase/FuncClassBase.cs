@@ -1211,14 +1211,14 @@ namespace incbase
 		public static string long2ip(int iplong)
 		{
 			uint ip = (uint)iplong;
-			byte[] byte_ = new byte[4];
+			byte[] bytes = new byte[4];
 			for (int i = 0; i < 4; i++)
 			{
-				byte_[i] = (byte)(ip % 256);
+				bytes[i] = (byte)(ip % 256);
 				ip /= 256;
 			}
-			System.Net.IPAddress _ip = new System.Net.IPAddress(byte_);
-			return _ip.ToString();
+			System.Net.IPAddress address = new System.Net.IPAddress(bytes);
+			return address.ToString();
 		}
 		public static long ip2Int64(string ip)
 		{

@@ -34,16 +34,16 @@ namespace inc.BaseClass
         public void log(bool error, string str) {
             string ext = (string)_("extlog");
             if (ext != "") ext = "_" + ext;
-            string www = error?"_error":"";
-            string str2 = string.Format("{0} {1}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), str);
-            Console.WriteLine(str2);
+            string errorext = error?"_error":"";
+            string line = string.Format("{0} {1}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), str);
+            Console.WriteLine(line);
             if (LogToFile) { 
                 string path = "log\\";
-                string path2 = String.Format("{0}{1}{2}{3}.txt", path,DateTime.Now.ToString("yyyyMM"),www,ext);
-                StreamWriter sw = File.AppendText(path2);
+                string filename = String.Format("{0}{1}{2}{3}.txt", path,DateTime.Now.ToString("yyyyMM"),errorext,ext);
+                StreamWriter sw = File.AppendText(filename);
                 try
                 {
-                    sw.WriteLine(str2);
+                    sw.WriteLine(line);
                     sw.Close();
                 }
                 finally {

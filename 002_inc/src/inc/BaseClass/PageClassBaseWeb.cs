@@ -356,8 +356,8 @@ namespace inc.BaseClass {
             if (TIs模板页) {
                 string tplpath = AFGetTemplatePath(TPLName);
                 // For example, path X.html becomes "{include X.html}".
-                string temp = "{include " + tplpath + "}";
-                CLSTemplate.Transform(temp, TPL, writer);
+                string template = "{include " + tplpath + "}";
+                CLSTemplate.Transform(template, TPL, writer);
             }
             else
                 base.Render(writer);

@@ -41,7 +41,7 @@ namespace incbase.BaseClass {
         public PageClassBase() {
             // The operator is disposed once PreRenderComplete fires, so database work belongs in
             // earlier page stages.
-            PreRenderComplete += new EventHandler(_Default_PreRender);
+            PreRenderComplete += new EventHandler(PageClassBase_PreRenderComplete);
         }
 
         public string ErrorUrl {
@@ -52,7 +52,7 @@ namespace incbase.BaseClass {
             get { return (baseurl + msgurl); }
         }
 
-        void _Default_PreRender(object sender, EventArgs e) {
+        void PageClassBase_PreRenderComplete(object sender, EventArgs e) {
             if (OperatorBase != null)
                 OperatorBase.Dispose();
         }
