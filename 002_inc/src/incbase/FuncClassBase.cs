@@ -30,11 +30,10 @@ namespace incbase
 			if (SqlClasses != null && SqlClasses.Length > 0)
 			{
 				WXF.WriteStartElement(NodeName);
-				foreach (object ho in SqlClasses)
+				foreach (SqlClassBase m in SqlClasses)
 				{
-					if (ho == null)
+					if (m == null)
 						continue;
-					SqlClassBase m = (SqlClassBase)ho;
 					m.XML_ForNode(ref WXF, true, false);
 				}
 				WXF.WriteEndElement();

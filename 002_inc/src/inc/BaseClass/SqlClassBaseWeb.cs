@@ -109,10 +109,8 @@ namespace inc.BaseClass
 
         public string XML_NameValues(string RootName,int code,IEnumerable NVs) { 
             if(NVs==null) return "";
-            System.IO.MemoryStream Stream;
-            XmlTextWriter WXF;
-            Stream = new System.IO.MemoryStream();
-            WXF = new XmlTextWriter(Stream, Encoding.UTF8);
+            System.IO.MemoryStream Stream = new System.IO.MemoryStream();
+            XmlTextWriter WXF = new XmlTextWriter(Stream, Encoding.UTF8);
             WXF.Formatting = Formatting.Indented;
 
             WXF.WriteStartDocument();// 开始XML文档
