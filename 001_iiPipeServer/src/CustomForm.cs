@@ -328,8 +328,7 @@ namespace iiPipeServer {
             else if (x < left2) _pos = 1;
             else _pos = 2;
 
-            if (y >= top1 && y < top2) _pos = _pos + 10;
-            else if (y >= top1) _pos = _pos + 20;
+            if (y >= top1) _pos = _pos + (y < top2 ? 10 : 20);
 
             if (_pos == 11 && y > top1 + this._titleHeight) _pos = -1;
 

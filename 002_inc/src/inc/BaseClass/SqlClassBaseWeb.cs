@@ -54,7 +54,7 @@ namespace inc.BaseClass
         public static bool IsFill(SqlClassBaseWeb sqlclass, bool wantret, string msgfalse, string msgtrue, int code)
         {
             if (sqlclass == null) return false;
-            bool fill = sqlclass != null && sqlclass.Fill; //刚刚一次的查询的值
+            bool fill = sqlclass.Fill; //刚刚一次的查询的值
             bool ret = false; if (fill && wantret) ret=true;
             if (!wantret && !fill) ret=true;
             if (!ret) return sqlclass.Operator.RetFor(false, msgfalse, code, sqlclass);
